@@ -23,12 +23,17 @@ fi
 
 pdf_model=$(lpinfo -m | awk '/CUPS-PDF/ { print $1; exit }')
 add_queue() {
-    lpstat -p "$1" >/dev/null 2>&1 || lpadmin -p "$1" -E -v "$2" -m "$3"
+    lpstat -p "$1" >/dev/null 2>&1 || lpadmin -p "$1" -E -v "$2" -m "$3" 2>/dev/null
 }
-add_queue XP-80C cups-pdf:/ "$pdf_model"
-add_queue HP-LaserJet-A4 cups-pdf:/ "$pdf_model"
-add_queue "Microsoft_Print_to_PDF" cups-pdf:/ "$pdf_model"
-add_queue RAW-9100 socket://127.0.0.1:9100 raw 2>/dev/null
+# The PDF queues are printers: CUPS's filters make every copy a page of the PDF, and PDFs
+# pass through pdftocairo, which keeps their text readable. ("Microsoft Print to PDF" itself
+# can't be a CUPS name, which takes no spaces.)
+for q in XP-80C HP-LaserJet-A4 Microsoft_Print_to_PDF; do
+    add_queue $q cups-pdf:/ "$pdf_model"
+    lpoptions -p $q | grep -q pdftops-renderer=pdftocairo || lpadmin -p $q -o pdftops-renderer-default=pdftocairo
+    grep -q cupsManualCopies /etc/cups/ppd/$q.ppd || sed -i '/^\*PCFileName/a *cupsManualCopies: True' /etc/cups/ppd/$q.ppd
+done
+add_queue RAW-9100 socket://127.0.0.1:9100 raw
 lpstat -d 2>/dev/null | grep -q XP-80C || lpadmin -d XP-80C
 
 # winspool.drv for [DllImport("winspool.drv")]: Mono loads libwinspool.drv.so.
