@@ -96,6 +96,7 @@ namespace WebPrintAgent.Services
                     if (request == null) return;
                     Response response = Handle(request, stream);
                     Write(stream, request, response);
+                    Drain(client, stream);
                     if (response.Status >= 400)
                         _logger.Error(request.Method + " " + request.Path + " -> " + response.Status + " " + response.Message);
                     else
@@ -252,6 +253,26 @@ namespace WebPrintAgent.Services
                 read += n;
             }
             return body;
+        }
+
+        /// <summary>
+        /// Lingering close: the answer is sent, then what the client still sends (a body left
+        /// unread) is discarded for a few seconds, so closing does not reset the connection
+        /// before the client has read the answer.
+        /// </summary>
+        private static void Drain(TcpClient client, NetworkStream stream)
+        {
+            client.Client.Shutdown(SocketShutdown.Send);
+            stream.ReadTimeout = 2000;
+            byte[] sink = new byte[64 * 1024];
+            DateTime end = DateTime.UtcNow.AddSeconds(5);
+            try
+            {
+                while (DateTime.UtcNow < end && stream.Read(sink, 0, sink.Length) > 0) { }
+            }
+            catch (IOException)
+            {
+            }
         }
 
         private static void Write(Stream stream, Request request, Response response)

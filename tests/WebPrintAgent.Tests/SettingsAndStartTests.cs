@@ -1,0 +1,55 @@
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using WebPrintAgent.Infrastructure;
+using WebPrintAgent.Models;
+using WebPrintAgent.UI;
+using Xunit;
+
+namespace WebPrintAgent.Tests
+{
+    public class SettingsAndStartTests
+    {
+        private static readonly string SettingsFile = Path.Combine(TestHost.DataFolder, "appsettings.json");
+
+        [Fact]
+        public void SettingsRoundTripThroughTheStore()
+        {
+            File.Delete(SettingsFile);
+            AppSettingsStore store = new AppSettingsStore();
+            AppSettings first = store.Load();
+            Assert.True(File.Exists(SettingsFile));
+            Assert.Equal(8, first.Routes.Count);
+
+            first.ApiKey = "changed-key";
+            first.Routes[2].WindowsPrinterName = "XP-80C";
+            store.Save(first);
+            AppSettings again = new AppSettingsStore().Load();
+            Assert.Equal("changed-key", again.ApiKey);
+            Assert.Equal("XP-80C", again.Routes[2].WindowsPrinterName);
+            Assert.Equal(8, again.Routes.Count);
+
+            File.WriteAllText(SettingsFile, File.ReadAllText(SettingsFile).Replace("\"LocalPort\":18181", "\"LocalPort\":70000"));
+            Assert.Equal(18181, new AppSettingsStore().Load().LocalPort);
+        }
+
+        [Fact]
+        public void MainFormStartsOnTheDashboardAndWritesTheSettings()
+        {
+            File.Delete(SettingsFile);
+            using (MainForm form = new MainForm())
+            {
+                form.Show();
+                Application.DoEvents();
+                Label title = (Label)typeof(MainForm).GetField("_lblTitle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                Panel dashboard = (Panel)typeof(MainForm).GetField("_pageDashboard", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                Assert.Equal("Tổng quan", title.Text);
+                Assert.True(dashboard.Visible);
+                Assert.True(File.Exists(SettingsFile));
+
+                Button exit = (Button)typeof(MainForm).GetField("_btnExit", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                exit.PerformClick();
+            }
+        }
+    }
+}
