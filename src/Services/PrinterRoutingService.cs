@@ -35,9 +35,17 @@ namespace WebPrintAgent.Services
                     throw new InvalidOperationException("Không có route đang bật cho PrinterType '" + request.PrinterType + "'.");
             }
 
+            EnsurePrinterChosen(route);
+            return route;
+        }
+
+        /// <summary>
+        /// A route with no WindowsPrinterName (the seeded standard routes start so) can't print.
+        /// </summary>
+        public static void EnsurePrinterChosen(PrinterRoute route)
+        {
             if (string.IsNullOrWhiteSpace(route.WindowsPrinterName))
                 throw new InvalidOperationException("Route '" + route.RouteCode + "' chưa chọn máy in. Hãy chọn máy in trong \"Định tuyến in\".");
-            return route;
         }
     }
 }
