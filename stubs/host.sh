@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # Stand-in host for Windows (../shared/HOST.md): Debian's packages, cupsd as the print spooler
-# with the agent's printer queues, the winspool.drv stand-in built from C, and netprinter.py as
-# a RAW 9100 network printer on 127.0.0.1. Idempotent: quick when everything is there.
+# with the agent's printer queues and their record in the registry, the winspool.drv stand-in
+# built from C, and netprinter.py as RAW 9100 network printers on 127.0.0.1 and 127.0.0.2.
+# Idempotent: quick when everything is there.
 set -e
 here=$(cd "$(dirname "$0")" && pwd)
 pkgs="mono-complete xvfb xauth cups printer-driver-cups-pdf chromium poppler-utils gcc python3"
@@ -36,13 +37,26 @@ done
 add_queue RAW-9100 socket://127.0.0.1:9100 raw
 lpstat -d 2>/dev/null | grep -q XP-80C || lpadmin -d XP-80C
 
+# The spooler's record of each queue, where Windows keeps it and the agent reads it
+# (HKLM\SYSTEM\CurrentControlSet\Control\Print\Printers\<queue>: Port, Printer Driver), written
+# into Mono's machine registry through Mono's own registry API; bin/powershell.exe's Add-Printer
+# writes it the same way.
+record_queue() {
+    [ -f "/etc/mono/registry/LocalMachine/system/currentcontrolset/control/print/printers/${1,,}/values.xml" ] ||
+        Q="$1" PORT="$2" DRIVER="$3" csharp -e 'using (var k = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Control\Print\Printers\" + Environment.GetEnvironmentVariable("Q"))) { k.SetValue("Port", Environment.GetEnvironmentVariable("PORT")); k.SetValue("Printer Driver", Environment.GetEnvironmentVariable("DRIVER")); }'
+}
+record_queue XP-80C USB001 "XP-80C Printer"
+record_queue HP-LaserJet-A4 USB002 "HP LaserJet A4"
+record_queue Microsoft_Print_to_PDF PORTPROMPT: "Microsoft Print To PDF"
+record_queue RAW-9100 IP_127.0.0.1 "Generic / Text Only"
+
 # winspool.drv for [DllImport("winspool.drv")]: Mono loads libwinspool.drv.so.
 lib="$here/winspool/libwinspool.drv.so"
 if [ ! -f "$lib" ] || [ "$here/winspool/winspool.c" -nt "$lib" ]; then
     gcc -shared -fPIC -O2 -o "$lib" "$here/winspool/winspool.c"
 fi
 
-# The network printer on 127.0.0.1:9100.
+# The network printers on 127.0.0.1:9100 and 127.0.0.2:9100.
 net_out=${WPA_NETPRINTER_OUT:-/var/spool/netprinter}
 pidfile=/run/wpa-netprinter.pid
 if ! { [ -f "$pidfile" ] && kill -0 "$(cat "$pidfile")" 2>/dev/null; }; then

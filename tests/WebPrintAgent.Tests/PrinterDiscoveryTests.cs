@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Microsoft.Win32;
 using WebPrintAgent.Models;
 using WebPrintAgent.Services;
 using Xunit;
@@ -16,7 +17,8 @@ namespace WebPrintAgent.Tests
             var printers = _host.Discovery.GetPrinters(false);
             Assert.True(printers.Single(x => x.Name == "XP-80C").IsDefault);
             Assert.False(printers.Single(x => x.Name == "HP-LaserJet-A4").IsDefault);
-            Assert.Contains(printers, x => x.Name == "RAW-9100" && x.IsInstalled && x.IsReady);
+            Assert.Contains(printers, x => x.Name == "RAW-9100" && x.IsInstalled && x.IsReady && x.PortName == "IP_127.0.0.1" && x.IpAddress == "127.0.0.1");
+            Assert.Contains(printers, x => x.Name == "XP-80C" && x.PortName == "USB001" && x.DriverName == "XP-80C Printer" && x.IpAddress == null);
             Assert.DoesNotContain(printers, x => x.Name == "Microsoft_Print_to_PDF");
             Assert.True(_host.Discovery.GetPrinters(true).Single(x => x.Name == "Microsoft_Print_to_PDF").IsVirtual);
         }
@@ -24,13 +26,12 @@ namespace WebPrintAgent.Tests
         [Fact]
         public void ScanOfLoopbackFindsTheRawAndIppServices()
         {
-            var found = _host.Discovery.DiscoverNetworkPrintersAsync(_host.Settings.NetworkScanRanges, 1000, 254).Result;
+            var found = _host.Discovery.DiscoverNetworkPrintersAsync(_host.Settings.NetworkScanRanges, 1000, 254).Result.OrderBy(x => x.IpAddress).ToList();
 
-            PrinterInfo printer = found.Single();
-            Assert.Equal("127.0.0.1", printer.IpAddress);
-            Assert.Equal("RAW 9100, IPP 631", printer.Protocols);
-            Assert.False(printer.IsInstalled);
-            Assert.True(printer.IsNetwork);
+            Assert.Equal(new[] { "127.0.0.1", "127.0.0.2" }, found.Select(x => x.IpAddress));
+            Assert.Equal(new[] { "RAW 9100, IPP 631", "RAW 9100" }, found.Select(x => x.Protocols));
+            Assert.All(found, x => Assert.False(x.IsInstalled));
+            Assert.All(found, x => Assert.True(x.IsNetwork));
         }
 
         [Fact]
@@ -55,20 +56,21 @@ namespace WebPrintAgent.Tests
             string name = "Net-" + Guid.NewGuid().ToString("N").Substring(0, 8);
             try
             {
-                NetworkPrinterInstallResult result = install.InstallRawPrinter(new NetworkPrinterInstallOptions { IpAddress = "127.0.0.1", PrinterName = name, DriverName = "Generic PostScript Printer", PortName = "IP_127.0.0.1", PortNumber = 9100 });
+                NetworkPrinterInstallResult result = install.InstallRawPrinter(new NetworkPrinterInstallOptions { IpAddress = "127.0.0.2", PrinterName = name, DriverName = "Generic PostScript Printer", PortName = "IP_127.0.0.2", PortNumber = 9100 });
                 Assert.True(result.Success, result.Message);
                 Assert.Contains(name, result.Message);
-                Assert.Contains(_host.Discovery.GetPrinters(false), x => x.Name == name);
+                Assert.Contains(_host.Discovery.GetPrinters(false), x => x.Name == name && x.PortName == "IP_127.0.0.2" && x.DriverName == "Generic PostScript Printer" && x.IpAddress == "127.0.0.2");
 
                 PrintJob job = null;
                 TestHost.NewFiles(TestHost.NetPrinterOut, 1, () => job = _host.Print.TestPrintToPrinter(name));
                 Assert.Equal("SUCCESS", job.Status);
 
-                Assert.False(install.InstallRawPrinter(new NetworkPrinterInstallOptions { IpAddress = "127.0.0.1", PrinterName = name + "-x", DriverName = "No Such Driver", PortName = "IP_127.0.0.1", PortNumber = 9100 }).Success);
+                Assert.False(install.InstallRawPrinter(new NetworkPrinterInstallOptions { IpAddress = "127.0.0.2", PrinterName = name + "-x", DriverName = "No Such Driver", PortName = "IP_127.0.0.2", PortNumber = 9100 }).Success);
             }
             finally
             {
                 TestHost.Run("lpadmin", "-x " + name);
+                Registry.LocalMachine.DeleteSubKeyTree(@"SYSTEM\CurrentControlSet\Control\Print\Printers\" + name, false);
             }
         }
     }

@@ -41,7 +41,7 @@ namespace WebPrintAgent.Tests
         public TestHost()
         {
             Settings.AllowedOrigins = new List<string> { "https://shop.example.com", "https://*.apps.test", "[*.]erp.test" };
-            Settings.NetworkScanRanges = new List<string> { "127.0.0.1/32" };
+            Settings.NetworkScanRanges = new List<string> { "127.0.0.0/30" };
             Settings.ApiKey = "test-key";
             Settings.EnableLogging = true;
             Logger = new Logger(() => Settings);
