@@ -14,7 +14,7 @@ namespace WebPrintAgent.Tests
         [Fact]
         public void HistoryKeepsThe500NewestFirstAcrossARestart()
         {
-            JobHistoryService history = new JobHistoryService();
+            JobHistoryService history = new TestHost().History;
             int changes = 0;
             history.Changed += delegate { changes++; };
             history.Clear();
