@@ -37,13 +37,11 @@ done
 add_queue RAW-9100 socket://127.0.0.1:9100 raw
 lpstat -d 2>/dev/null | grep -q XP-80C || lpadmin -d XP-80C
 
-# The spooler's record of each queue, where Windows keeps it and the agent reads it
-# (HKLM\SYSTEM\CurrentControlSet\Control\Print\Printers\<queue>: Port, Printer Driver), written
-# into Mono's machine registry through Mono's own registry API; bin/powershell.exe's Add-Printer
-# writes it the same way.
+# The spooler's record of each queue in the registry (record-queue; bin/powershell.exe's
+# Add-Printer writes it for the queues it makes).
 record_queue() {
     [ -f "/etc/mono/registry/LocalMachine/system/currentcontrolset/control/print/printers/${1,,}/values.xml" ] ||
-        Q="$1" PORT="$2" DRIVER="$3" csharp -e 'using (var k = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Control\Print\Printers\" + Environment.GetEnvironmentVariable("Q"))) { k.SetValue("Port", Environment.GetEnvironmentVariable("PORT")); k.SetValue("Printer Driver", Environment.GetEnvironmentVariable("DRIVER")); }'
+        "$here/record-queue" "$@"
 }
 record_queue XP-80C USB001 "XP-80C Printer"
 record_queue HP-LaserJet-A4 USB002 "HP LaserJet A4"
