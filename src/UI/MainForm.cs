@@ -1325,7 +1325,7 @@ namespace WebPrintAgent.UI
             // Sidebar
             _sidebar.BackColor = Color.FromArgb(6, 78, 59);
             _sidebar.Dock = DockStyle.Left;
-            _sidebar.Width = 238;
+            _sidebar.Size = new Size(238, 790);
             _sidebar.Name = "_sidebar";
 
             _brandPanel.Dock = DockStyle.Top;

@@ -48,6 +48,7 @@ namespace WebPrintAgent.Tests
                 Assert.True(File.Exists(SettingsFile));
 
                 Button exit = (Button)typeof(MainForm).GetField("_btnExit", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                Assert.True(exit.Parent.ClientRectangle.Contains(exit.Bounds), "Nút Thoát nằm ngoài sidebar: " + exit.Bounds);
                 exit.PerformClick();
             }
         }
