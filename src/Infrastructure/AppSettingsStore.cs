@@ -50,6 +50,9 @@ namespace WebPrintAgent.Infrastructure
             }
             catch
             {
+                // A file that can't be read is copied aside first, so a later save of these
+                // defaults does not lose the user's settings.
+                try { File.Copy(_settingsFile, _settingsFile + ".bak", true); } catch { }
                 return new AppSettings();
             }
         }

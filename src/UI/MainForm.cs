@@ -982,6 +982,19 @@ namespace WebPrintAgent.UI
             if (!_runtimeInitialized)
                 return;
 
+            // Both checks run on the control values before anything is copied into _settings, so a
+            // rejected save leaves the live settings, which the running services read, as they were.
+            if (string.IsNullOrWhiteSpace(_txtAppName.Text))
+            {
+                MessageBox.Show("Tên phần mềm không được để trống.", "Cấu hình", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return;
+            }
+            if (string.IsNullOrWhiteSpace(_txtApiKey.Text))
+            {
+                MessageBox.Show("API Key không được để trống.", "Cấu hình", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return;
+            }
+
             // The old port is captured before the controls overwrite it, so a port change can be
             // detected further down.
             int oldPort = _settings.LocalPort;
@@ -999,19 +1012,6 @@ namespace WebPrintAgent.UI
             _settings.ShowVirtualPrinters = _chkVirtual.Checked;
             _settings.AutoStartAgent = _chkAutoStart.Checked;
             _settings.AutoConfigureBrowserAccess = _chkBrowserAccess.Checked;
-
-            // Both checks run after the control values have already been copied into _settings. A
-            // rejected save leaves those values in memory but does not write them to disk.
-            if (string.IsNullOrWhiteSpace(_settings.ApplicationName))
-            {
-                MessageBox.Show("Tên phần mềm không được để trống.", "Cấu hình", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                return;
-            }
-            if (string.IsNullOrWhiteSpace(_settings.ApiKey))
-            {
-                MessageBox.Show("API Key không được để trống.", "Cấu hình", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                return;
-            }
 
             _settingsStore.Save(_settings);
             // Writes the normalized origins back so the box shows exactly what was stored.

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using WebPrintAgent.Infrastructure;
@@ -47,10 +48,25 @@ namespace WebPrintAgent.Tests
                 Assert.True(dashboard.Visible);
                 Assert.True(File.Exists(SettingsFile));
 
+                // A save that the check rejects leaves the live settings, which the API reads, as they were.
+                ((Button)Field(form, "_btnNavSettings")).PerformClick();
+                ((TextBox)Field(form, "_txtApiKey")).Text = " ";
+                Timer closeWarning = new Timer { Interval = 300 };
+                closeWarning.Tick += delegate { foreach (Form open in Application.OpenForms.Cast<Form>().Where(x => x != form).ToList()) open.Close(); };
+                closeWarning.Start();
+                ((Button)Field(form, "_btnSaveSettings")).PerformClick();
+                closeWarning.Stop();
+                Assert.Equal("CHANGE-ME-PRINT-AGENT-KEY", ((AppSettings)Field(form, "_settings")).ApiKey);
+
                 Button exit = (Button)typeof(MainForm).GetField("_btnExit", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
                 Assert.True(exit.Parent.ClientRectangle.Contains(exit.Bounds), "Nút Thoát nằm ngoài sidebar: " + exit.Bounds);
                 exit.PerformClick();
             }
+        }
+
+        private static object Field(MainForm form, string name)
+        {
+            return typeof(MainForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         }
     }
 }
