@@ -42,8 +42,8 @@ namespace WebPrintAgent.Tests
             {
                 form.Show();
                 Application.DoEvents();
-                Label title = (Label)typeof(MainForm).GetField("_lblTitle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-                Panel dashboard = (Panel)typeof(MainForm).GetField("_pageDashboard", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                Label title = (Label)Field(form, "_lblTitle");
+                Panel dashboard = (Panel)Field(form, "_pageDashboard");
                 Assert.Equal("Tổng quan", title.Text);
                 Assert.True(dashboard.Visible);
                 Assert.True(File.Exists(SettingsFile));
@@ -58,7 +58,7 @@ namespace WebPrintAgent.Tests
                 closeWarning.Stop();
                 Assert.Equal("CHANGE-ME-PRINT-AGENT-KEY", ((AppSettings)Field(form, "_settings")).ApiKey);
 
-                Button exit = (Button)typeof(MainForm).GetField("_btnExit", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                Button exit = (Button)Field(form, "_btnExit");
                 Assert.True(exit.Parent.ClientRectangle.Contains(exit.Bounds), "Nút Thoát nằm ngoài sidebar: " + exit.Bounds);
                 exit.PerformClick();
             }
