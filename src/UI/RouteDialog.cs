@@ -302,7 +302,7 @@ namespace WebPrintAgent.UI
             {
                 Left = left, Top = top, Width = width, Minimum = min, Maximum = max, Value = value,
                 DecimalPlaces = decimals,
-                Increment = decimals > 0 ? new decimal(5, 0, 0, false, 1) : 1
+                Increment = decimals > 0 ? 0.5m : 1
             };
             parent.Controls.Add(n);
             return n;
