@@ -308,7 +308,7 @@ namespace WebPrintAgent.Services
                 // call. It is put back only for page presets. Receipt and label presets leave
                 // PaperSize empty and rely on the millimetre fields, so an old name there would
                 // conflict with them.
-                var prevSize = route.PaperSize; // 保留用户自定义的名称（如 "A3"）
+                var prevSize = route.PaperSize; // keeps a name the user set, such as "A3"
                 ApplyPreset(route, guessed);
                 if (!string.IsNullOrWhiteSpace(prevSize) &&
                     !guessed.StartsWith("RECEIPT_", StringComparison.OrdinalIgnoreCase) &&
